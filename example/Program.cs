@@ -32,7 +32,7 @@ Console.WriteLine($"Other master's turret: {Host.Turret(first, false).color}");
 
 Console.WriteLine($"Mod-settings options: {ModSettingsManager.options.Count}");
 foreach (var option in ModSettingsManager.options.Take(3))
-    Console.WriteLine($"  {option.entry.Definition.Key}: {option.config.min} to {option.config.max} step {option.config.increment}");
+    Console.WriteLine($"  {option.entry.Definition.Section}.{option.entry.Definition.Key}: {option.config.min} to {option.config.max} step {option.config.increment}");
 
 StandInGame.OpenCharacterSelect(first);
 var loadout = GameObject.Find("LoadoutPanel").GetComponent<LoadoutPanelController>();
