@@ -27,11 +27,9 @@ namespace On
         internal static TOrig Chain<TOrig>(TOrig body) where TOrig : Delegate
         {
             Delegate orig = body;
+            var args = typeof(TOrig).GetMethod("Invoke").GetParameters().Select(p => Expression.Parameter(p.ParameterType)).ToArray();
             foreach (var hook in Of(typeof(TOrig)))
-            {
-                var args = typeof(TOrig).GetMethod("Invoke").GetParameters().Select(p => Expression.Parameter(p.ParameterType)).ToArray();
                 orig = Expression.Lambda<TOrig>(Expression.Invoke(Expression.Constant(hook), args.Prepend<Expression>(Expression.Constant(orig))), args).Compile();
-            }
             return (TOrig)orig;
         }
     }
