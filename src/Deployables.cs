@@ -32,9 +32,9 @@ namespace SkinTuning
                 case (DeployableSlot)17:
                 case (DeployableSlot)21:
                     SurvivorIndex survivorIndex = SurvivorCatalog.GetSurvivorIndexFromBodyIndex(self.backupBodyIndex);
-                    // Default for non-player masters or survivors with no entry: mid grey,
-                    // matching the neutral value of 255 out of 765.
-                    Color skinColor = Color.white * 0.5f;
+                    // Default for non-player masters or survivors with no entry: white, the
+                    // neutral value of 255 cast to a Color, so the deployable looks as it is.
+                    Color skinColor = Color.white;
                     if (self.playerCharacterMasterController && Main.survivorConfig.entries.ContainsKey(survivorIndex)) 
                         skinColor = (Color)Main.survivorConfig.entries[survivorIndex];
 

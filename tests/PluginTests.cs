@@ -78,7 +78,7 @@ public class PluginTests
         Main.survivorConfig.entries[first].R.Value = 510;
 
         AssertColor(2, 1, 1, 0.5f, Host.Turret(first, true).color);
-        AssertColor(0.5f, 0.5f, 0.5f, 0.25f, Host.Turret(first, false).color);
+        AssertColor(1, 1, 1, 0.5f, Host.Turret(first, false).color);
         AssertColor(2, 1, 1, 0.5f, Deploy((DeployableSlot)15, true).color);
         AssertColor(2, 1, 1, 0.5f, Deploy(DeployableSlot.LoaderPylon, false).color);
         AssertColor(1, 1, 1, 0.5f, Deploy((DeployableSlot)5, false).color);
