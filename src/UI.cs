@@ -75,7 +75,7 @@ namespace SkinTuning
             // built-in tabs.
             HG.ArrayUtils.ArrayAppend(ref headerController.headers, ref header);
             // Run the coroutine on the controller so it stops when the controller is destroyed.
-            self.StartCoroutine(CO());
+            self.StartCoroutine(RemoveLightTint());
         }
 
         void RebuildLoadoutPanels(On.RoR2.UI.LoadoutPanelController.orig_Rebuild orig, LoadoutPanelController self)
@@ -185,7 +185,7 @@ namespace SkinTuning
             RegisterSliders(survivorIndex, slider, title);
         }
 
-        internal static IEnumerator CO()
+        internal static IEnumerator RemoveLightTint()
         {
             // Waits one frame so the scene's light exists, then drops its tint so skin colors show
             // as they are.
