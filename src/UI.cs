@@ -59,15 +59,15 @@ namespace SkinTuning
             skinPanel = Instantiate(panel, panel.transform.parent);
             skinPanel.name = UI.panel;
 
-            var buttonParent = Instantiate(button, button.transform.parent);
-            buttonParent.name = UI.button;
+            var skinButton = Instantiate(button, button.transform.parent);
+            skinButton.name = UI.button;
 
             var header = new HGHeaderNavigationController.Header
             {
                 headerName = "Skin",
-                headerButton = buttonParent.GetComponent<HGButton>(),
+                headerButton = skinButton.GetComponent<HGButton>(),
                 headerRoot = skinPanel,
-                tmpHeaderText = buttonParent.GetComponentInChildren<HGTextMeshProUGUI>()
+                tmpHeaderText = skinButton.GetComponentInChildren<HGTextMeshProUGUI>()
             };
 
             var headerController = button.transform.parent.GetComponent<HGHeaderNavigationController>();
@@ -99,14 +99,14 @@ namespace SkinTuning
                 // rows already in the list before it is added back.
                 var row = FromSkin(self, bodyIndex);
                 var rowTransform = row.rowPanelTransform;
-                var spawnButton = row.buttonContainerTransform;
+                var buttonContainer = row.buttonContainerTransform;
                 self.DestroyRows();
 
                 rows.Add(row);
                 rowTransform.Find("Panel")?.gameObject.SetActive(false);
                 rowTransform.Find("SlotLabel")?.gameObject.SetActive(false);
                 rowTransform.Find("LabelContainer")?.gameObject.SetActive(false);
-                spawnButton.GetComponent<HorizontalLayoutGroup>().padding = new RectOffset(12, 12, 0, 0);
+                buttonContainer.GetComponent<HorizontalLayoutGroup>().padding = new RectOffset(12, 12, 0, 0);
 
                 On.RoR2.UI.LoadoutPanelController.Row.ctor -= ctor;
                 AddSlider(Main.survivorConfig.entries[survivorIndex].R, "Red", self, rows);
@@ -138,23 +138,23 @@ namespace SkinTuning
             };
 
             var rowTransform = row.rowPanelTransform;
-            var spawnButton = row.buttonContainerTransform;
+            var buttonContainer = row.buttonContainerTransform;
             var choiceHighlightRect = row.choiceHighlightRect;
 
             rows.Add(row);
             rowTransform.Find("Panel").gameObject.SetActive(false);
             rowTransform.Find("SlotLabel").gameObject.SetActive(false);
-            spawnButton.Find("Spacer").gameObject.SetActive(false);
+            buttonContainer.Find("Spacer").gameObject.SetActive(false);
             choiceHighlightRect.gameObject.SetActive(false);
 
-            var layoutGroup = spawnButton.GetComponent<HorizontalLayoutGroup>();
+            var layoutGroup = buttonContainer.GetComponent<HorizontalLayoutGroup>();
             layoutGroup.childForceExpandWidth = true;
             layoutGroup.padding = new RectOffset(8, 8, 0, 0);
 
-            var prefab = Instantiate(sliderPrefab, spawnButton);
-            prefab.GetComponent<HGButton>().updateTextOnHover = false;
+            var sliderObject = Instantiate(sliderPrefab, buttonContainer);
+            sliderObject.GetComponent<HGButton>().updateTextOnHover = false;
 
-            var display = prefab.GetComponent<SettingsSlider>();
+            var display = sliderObject.GetComponent<SettingsSlider>();
             display.nameLabel.token = title;
 
             display.transform.Find("SliderControl").GetComponent<RectTransform>().anchorMin = new Vector2(0.225f, 0f);
@@ -200,9 +200,9 @@ namespace SkinTuning
         {
             // Throws if the tab button wasn't made, so UIBuilder must have run on this controller
             // first.
-            GameObject parent = self.activeSurvivorInfoPanel.transform.Find("SubheaderPanel (Overview, Skills, Loadout)").transform.Find(button).gameObject;
-            parent.GetComponent<Image>().color = self.primaryColorImages.First().color;
-            parent.transform.Find("ButtonText").GetComponent<HGTextMeshProUGUI>().text = Language.GetString("LOADOUT_SKIN");
+            GameObject skinButton = self.activeSurvivorInfoPanel.transform.Find("SubheaderPanel (Overview, Skills, Loadout)").transform.Find(button).gameObject;
+            skinButton.GetComponent<Image>().color = self.primaryColorImages.First().color;
+            skinButton.transform.Find("ButtonText").GetComponent<HGTextMeshProUGUI>().text = Language.GetString("LOADOUT_SKIN");
 
             orig(self);
         }
