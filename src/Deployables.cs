@@ -36,7 +36,7 @@ namespace SkinTuning
                     // neutral value of 255 cast to a Color, so the deployable looks as it is.
                     Color skinColor = Color.white;
                     if (self.playerCharacterMasterController && Main.survivorConfig.entries.ContainsKey(survivorIndex)) 
-                        skinColor = (Color)Main.survivorConfig.entries[survivorIndex];
+                        skinColor = Main.survivorConfig.entries[survivorIndex];
 
                     Transform model = deployable.GetComponent<ModelLocator>()?.modelTransform;
                     if (model is null)

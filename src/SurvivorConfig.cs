@@ -111,9 +111,7 @@ namespace SkinTuning
 
         public void UpdateSkinColor(BodyIndex bodyIndex)
         {
-            SurvivorIndex survivorIndex = SurvivorCatalog.GetSurvivorIndexFromBodyIndex(bodyIndex);
-
-            UpdateSkinColor(survivorIndex, bodyIndex);
+            UpdateSkinColor(SurvivorCatalog.GetSurvivorIndexFromBodyIndex(bodyIndex), bodyIndex);
         }
 
         public string HandleDupeSurvivors(ConfigFile config, string name)

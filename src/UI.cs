@@ -139,13 +139,12 @@ namespace SkinTuning
 
             var rowTransform = row.rowPanelTransform;
             var buttonContainer = row.buttonContainerTransform;
-            var choiceHighlightRect = row.choiceHighlightRect;
 
             rows.Add(row);
             rowTransform.Find("Panel").gameObject.SetActive(false);
             rowTransform.Find("SlotLabel").gameObject.SetActive(false);
             buttonContainer.Find("Spacer").gameObject.SetActive(false);
-            choiceHighlightRect.gameObject.SetActive(false);
+            row.choiceHighlightRect.gameObject.SetActive(false);
 
             var layoutGroup = buttonContainer.GetComponent<HorizontalLayoutGroup>();
             layoutGroup.childForceExpandWidth = true;
@@ -173,7 +172,7 @@ namespace SkinTuning
 
             slider.onValueChanged.AddListener((value) =>
             {
-                valueDisplay.text = $"{value.ToString("0")}";
+                valueDisplay.text = value.ToString("0");
                 // Equality check stops a loop: setting the entry calls UpdateSkinColor, which
                 // calls UpdateSliders, which sets slider.value again.
                 if (value != entry.Value)
@@ -200,7 +199,7 @@ namespace SkinTuning
         {
             // Throws if the tab button wasn't made, so UIBuilder must have run on this controller
             // first.
-            GameObject skinButton = self.activeSurvivorInfoPanel.transform.Find("SubheaderPanel (Overview, Skills, Loadout)").transform.Find(button).gameObject;
+            GameObject skinButton = self.activeSurvivorInfoPanel.transform.Find("SubheaderPanel (Overview, Skills, Loadout)").Find(button).gameObject;
             skinButton.GetComponent<Image>().color = self.primaryColorImages.First().color;
             skinButton.transform.Find("ButtonText").GetComponent<HGTextMeshProUGUI>().text = Language.GetString("LOADOUT_SKIN");
 
