@@ -128,7 +128,7 @@ namespace SkinTuning
             }
         }
 
-        void AddSlider(BepInEx.Configuration.ConfigEntry<float> entry, string title, LoadoutPanelController self, List<LoadoutPanelController.Row> rows)
+        void AddSlider(ConfigEntry<float> entry, string title, LoadoutPanelController self, List<LoadoutPanelController.Row> rows)
         {
             var bodyIndex = self.currentDisplayData.bodyIndex;
             var survivorIndex = SurvivorCatalog.GetSurvivorIndexFromBodyIndex(bodyIndex);
